@@ -85,7 +85,7 @@ namespace ReadOnlyFileIconOverlayHandler
         /// <returns>
         /// 	<c>True</c> if this instance [can show overlay] the specified path; otherwise, <c>false</c>.
         /// </returns>
-        protected override async Task<bool> CanShowOverlay(string path, FILE_ATTRIBUTE attributes)
+        protected override bool CanShowOverlay(string path, FILE_ATTRIBUTE attributes)
         {
 
             try
@@ -93,8 +93,8 @@ namespace ReadOnlyFileIconOverlayHandler
                 var fileAttributes = new FileInfo(path);
                 var customPropertyName = "SyncStatus";
                 bool isFlag = false;
-                await Task.Delay(100);
-                var customPropertyValue = await GetCustomProperty(fileAttributes.FullName, customPropertyName);
+                Task.Delay(100).Wait();
+                var customPropertyValue = BaseSeldedex.ReadADS(fileAttributes.FullName, customPropertyName);
 
                 // SyncStatus is an integer value: 0= offline, 1= online, 2= syncing, 3= not synced, 4= default status, 5= ignored, 6= new file/folder, synced, but metadata not uploaded.
                 if (customPropertyValue == "5")
