@@ -92,16 +92,11 @@ namespace ReadOnlyFileIconOverlayHandler
             {
                 var fileInfo = new FileInfo(path);
                 var customPropertyName = "SyncStatus";
-                bool isFlag = false;
                 Task.Delay(100).Wait();
                 var customPropertyValue = BaseSeldedex.ReadADS(fileInfo.FullName, customPropertyName);
 
                 // SyncStatus is an integer value: 0= offline, 1= online, 2= syncing, 3= not synced, 4= default status, 5= ignored, 6= new file/folder, synced, but metadata not uploaded.
-                if (customPropertyValue == "6")
-                {
-                    isFlag = true;
-                }
-                return isFlag;
+                return customPropertyValue == "6";
             }
             catch (Exception e)
             {
